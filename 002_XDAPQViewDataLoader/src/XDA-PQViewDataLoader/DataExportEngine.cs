@@ -819,7 +819,7 @@ namespace XDAPQVDL
 
             return !observationRecord.ChannelInstances
                 .Where(instance => instance.Definition == channelDefinition)
-                .Where(instance => instance.SeriesInstances.Count == samplesGrouping.Count())
+                .Where(instance => instance.SeriesInstances.Count == samplesGrouping.Count() + 1)
                 .Where(instance => ((IList<object>)instance.SeriesInstances[0].OriginalValues).Count == timeValues.Count)
                 .Any();
         }

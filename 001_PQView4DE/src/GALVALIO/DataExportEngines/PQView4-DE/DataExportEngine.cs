@@ -1873,7 +1873,7 @@ namespace PQView4DE
 
             bool matchingInstanceFound = observationRecord.ChannelInstances
                 .Where(instance => instance.Definition == channelDefinition)
-                .Where(instance => instance.SeriesInstances.Count == samplesGrouping.Count())
+                .Where(instance => instance.SeriesInstances.Count == samplesGrouping.Count() + 1)
                 .Where(instance => instance.SeriesInstances[0].OriginalValues.Count == timeValues.Count)
                 .Any();
 

@@ -1,0 +1,9 @@
+using System.Reflection;
+using System.Threading;
+using log4net;
+using log4net.Config;
+using PQView4DE;
+
+BasicConfigurator.Configure(LogManager.GetRepository(Assembly.GetEntryAssembly()));
+new DataExportEngine().Start();
+Thread.Sleep(Timeout.Infinite);
