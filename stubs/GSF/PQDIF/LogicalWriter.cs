@@ -98,13 +98,24 @@ namespace GSF.PQDIF.Logical
         {
             MemoryStream body = new MemoryStream();
 
-            using (Stream target = m_compress ? new ZLibStream(body, CompressionLevel.Optimal, true) : (Stream)body)
-            using (BinaryWriter writer = new BinaryWriter(target, System.Text.Encoding.UTF8, true))
+            using (BinaryWriter writer = new BinaryWriter(body))
                 writeBody(writer);
 
+            byte[] data = body.ToArray();
+
+            if (m_compress)
+            {
+                MemoryStream compressed = new MemoryStream();
+
+                using (ZLibStream zlib = new ZLibStream(compressed, CompressionLevel.Optimal))
+                    zlib.Write(data);
+
+                data = compressed.ToArray();
+            }
+
             m_stream.WriteByte(tag);
-            m_stream.Write(BitConverter.GetBytes((int)body.Length));
-            m_stream.Write(body.ToArray());
+            m_stream.Write(BitConverter.GetBytes(data.Length));
+            m_stream.Write(data);
             m_stream.Flush();
         }
 

@@ -81,6 +81,7 @@ namespace openXDA.Server
 
                 using (HttpListenerResponse response = context.Response)
                 {
+                    response.KeepAlive = false;
                     string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                     string answer;
 
