@@ -168,10 +168,10 @@ namespace PQViewXDA.Tests
                 Assert.Equal(3, lines.Count);
                 Assert.Contains(lines, line => (string)line["AssetKey"] == "PQView4 5304" && (double)line["VoltageKV"] == 13.8 && (double)line["Length"] == 12.5);
 
-                int[] lineIDs = standIns.Records("MeterLine").OrderBy(record => (int)record["MeterID"]).Select(record => (int)record["LineID"]).ToArray();
-                Assert.Equal(lineIDs.Length, standIns.Records("MeterLine").Select(record => (int)record["MeterID"]).Intersect(meters.Values.Select(meter => (int)meter["ID"])).Count());
+                Dictionary<int, int> meterLines = standIns.Records("MeterLine").ToDictionary(record => (int)record["MeterID"], record => (int)record["LineID"]);
+                Assert.Equal(meters.Values.Select(meter => (int)meter["ID"]).OrderBy(id => id), meterLines.Keys.OrderBy(id => id));
+                Assert.Equal(lineID, meterLines[(int)meters["PQView4 6438"]["ID"]]);
                 Assert.Contains(standIns.Records("MeterLocationLine"), record => (int)record["MeterLocationID"] == stationID && (int)record["LineID"] == lineID);
-                Assert.Contains(lineID, lineIDs);
 
                 JObject facility = Assert.Single(standIns.Records("MeterFacility"));
                 Assert.Equal(((int)meters["PQView4 5304"]["ID"], 299), ((int)facility["MeterID"], (int)facility["FacilityID"]));
