@@ -116,17 +116,22 @@ namespace PQView.Core.Data
             int connectionID = ConnectionIDs.FirstOrDefault();
 
             sampleLists = Query(nameof(GetSteadyStateSamples), () => dataSelectors
-                .SelectMany(selector => (selector.ChannelSelector ?? new Channel[0])
-                    .SelectMany(channel => selector.FormatSelector.Split(',').Select(format => new SampleList()
+                .SelectMany(selector =>
+                {
+                    List<SampleData> siteSamples = FindSite(connectionID, selector.SiteSelector)?.Samples ?? new List<SampleData>();
+                    string[] formats = selector.FormatSelector.Split(',').Select(format => format.Trim()).ToArray();
+
+                    return (selector.ChannelSelector ?? new Channel[0]).SelectMany(channel => formats.Select(format => new SampleList()
                     {
                         Channel = channel.Key,
-                        Format = format.Trim(),
-                        Samples = (FindSite(connectionID, selector.SiteSelector)?.Samples ?? new List<SampleData>())
-                            .Where(sample => sample.Channel == channel.Key && string.Equals(sample.Format, format.Trim(), StringComparison.OrdinalIgnoreCase))
+                        Format = format,
+                        Samples = siteSamples
+                            .Where(sample => sample.Channel == channel.Key && string.Equals(sample.Format, format, StringComparison.OrdinalIgnoreCase))
                             .Where(sample => sample.T >= startTime && sample.T < endTime)
                             .OrderBy(sample => sample.T)
                             .ToList<Sample>()
-                    })))
+                    }));
+                })
                 .ToList());
         }
 
