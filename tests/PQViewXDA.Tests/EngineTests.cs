@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using GSF.PQDIF.Logical;
 using GSF.Security.Model;
@@ -74,6 +75,29 @@ namespace PQViewXDA.Tests
                 Assert.Single(standIns.Records("DataFile"));
                 Assert.Single(standIns.Records("ProcessFileGroup"));
                 Assert.Equal(program == "001", Directory.Exists("PQDIF"));
+            }
+        }
+
+        [Theory]
+        [InlineData("001")]
+        [InlineData("002")]
+        public void ATimerTickThatCannotConnectIsLoggedAndTheTimersGoOn(string program)
+        {
+            using (StandIns standIns = new StandIns())
+            {
+                Engine engine = new Engine(program);
+
+                try
+                {
+                    engine.Call("StartEventTimer");
+                    engine.Call("StartTrendingTimer");
+
+                    Assert.True(SpinWait.SpinUntil(() => standIns.Messages().Count(message => message.StartsWith("Could not find file")) == 2, 30000));
+                }
+                finally
+                {
+                    engine.Disconnect();
+                }
             }
         }
 

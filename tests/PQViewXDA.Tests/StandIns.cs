@@ -136,6 +136,7 @@ namespace PQViewXDA.Tests
     public class Engine
     {
         private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        private static readonly string[] ConnectionFields = { "Connections", "EventConnections", "TrendConnections" };
 
         private readonly object m_engine;
 
@@ -143,8 +144,17 @@ namespace PQViewXDA.Tests
         {
             m_engine = program == "001" ? new PQView4DE.DataExportEngine() : (object)new XDAPQVDL.DataExportEngine();
 
-            foreach (string field in new[] { "Connections", "EventConnections", "TrendConnections" })
+            foreach (string field in ConnectionFields)
                 m_engine.GetType().GetField(field, Private)?.SetValue(m_engine, new PQViewConnections());
+        }
+
+        /// <summary>
+        /// Takes the engine's connections away, so that a timer tick after the test changes nothing.
+        /// </summary>
+        public void Disconnect()
+        {
+            foreach (string field in ConnectionFields)
+                m_engine.GetType().GetField(field, Private)?.SetValue(m_engine, null);
         }
 
         /// <summary>

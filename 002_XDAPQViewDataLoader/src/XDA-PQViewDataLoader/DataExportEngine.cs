@@ -391,23 +391,29 @@ namespace XDAPQVDL
 
             timerAction = () =>
             {
-                XDocument configuration = GetConfiguration();
-                PQViewInfo pqViewInfo = GetPQViewInfo(configuration);
-                int delay = (int)(pqViewInfo.EventPollingMinutes * 60.0D * 1000.0D);
-
-                Log.Debug($"Event timer connection ID: {EventConnections.Connect(0, "PQView3Connection", pqViewInfo.ConnectionString)}");
+                // The default delay, until the configuration is loaded
+                int delay = (int)(GetPQViewInfo(new XDocument()).EventPollingMinutes * 60.0D * 1000.0D);
 
                 try
                 {
-                    LoadEvents();
+                    XDocument configuration = GetConfiguration();
+                    PQViewInfo pqViewInfo = GetPQViewInfo(configuration);
+                    delay = (int)(pqViewInfo.EventPollingMinutes * 60.0D * 1000.0D);
+
+                    Log.Debug($"Event timer connection ID: {EventConnections.Connect(0, "PQView3Connection", pqViewInfo.ConnectionString)}");
+
+                    try
+                    {
+                        LoadEvents();
+                    }
+                    finally
+                    {
+                        EventConnections.CloseConnection(0);
+                    }
                 }
                 catch (Exception e)
                 {
                     Log.Error(e.Message, e);
-                }
-                finally
-                {
-                    EventConnections.CloseConnection(0);
                 }
 
                 ActionExtensions.DelayAndExecute(timerAction, delay);
@@ -434,6 +440,9 @@ namespace XDAPQVDL
                 Log.Info($"[Site {siteID}] Loading events for site [{siteName}]...");
 
                 Meter meter = GetOrUploadMeter(EventConnections, xdaInfo, siteInfo);
+
+                if (meter == null)
+                    continue;
 
                 foreach (EventInfo eventInfo in GetEventList(siteID))
                 {
@@ -616,23 +625,29 @@ namespace XDAPQVDL
 
             timerAction = () =>
             {
-                XDocument configuration = GetConfiguration();
-                PQViewInfo pqViewInfo = GetPQViewInfo(configuration);
-                int delay = (int)(pqViewInfo.TrendPollingHours * 60.0D * 60.0D * 1000.0D);
-
-                Log.Debug($"Trend timer connection ID: {TrendConnections.Connect(0, "PQView3Connection", pqViewInfo.ConnectionString)}");
+                // The default delay, until the configuration is loaded
+                int delay = (int)(GetPQViewInfo(new XDocument()).TrendPollingHours * 60.0D * 60.0D * 1000.0D);
 
                 try
                 {
-                    LoadTrends();
+                    XDocument configuration = GetConfiguration();
+                    PQViewInfo pqViewInfo = GetPQViewInfo(configuration);
+                    delay = (int)(pqViewInfo.TrendPollingHours * 60.0D * 60.0D * 1000.0D);
+
+                    Log.Debug($"Trend timer connection ID: {TrendConnections.Connect(0, "PQView3Connection", pqViewInfo.ConnectionString)}");
+
+                    try
+                    {
+                        LoadTrends();
+                    }
+                    finally
+                    {
+                        TrendConnections.CloseConnection(0);
+                    }
                 }
                 catch (Exception e)
                 {
                     Log.Error(e.Message, e);
-                }
-                finally
-                {
-                    TrendConnections.CloseConnection(0);
                 }
 
                 ActionExtensions.DelayAndExecute(timerAction, delay);

@@ -32,7 +32,8 @@ namespace PQView4DE
         private static readonly string XDAAddress = "http://xda.example:8989/";
 #endif
         private static readonly string XDAUsername = "PQView4";
-        private static readonly string XDAPassword = "<xda-password>";
+        private static readonly string XDAPassword = Environment.GetEnvironmentVariable("PQVIEW4DE_XDA_PASSWORD");
+        private static readonly string PQViewPassword = Environment.GetEnvironmentVariable("PQVIEW4DE_DB_PASSWORD");
         private static readonly ILog Log = LogManager.GetLogger(typeof(DataExportEngine));
 
         private static readonly Dictionary<int, QuantityMeasured> QuantityMeasuredLookup = new Dictionary<int, QuantityMeasured>()
@@ -1444,22 +1445,22 @@ namespace PQView4DE
             {
                 int connectionID;
 
-                connectionID = Connections.Connect(0, "PQView3Connection", "Data Source=pqsql.example; Initial Catalog=pqview3; User Id=pqview; Password=<db-password>");
-
                 try
                 {
+                    connectionID = Connections.Connect(0, "PQView3Connection", $"Data Source=pqsql.example; Initial Catalog=pqview3; User Id=pqview; Password={PQViewPassword}");
+
                     try
                     {
                         LoadEvents();
                     }
-                    catch (Exception ex)
+                    finally
                     {
-                        Log.Error(ex.Message, ex);
+                        Connections.CloseConnection(connectionID);
                     }
                 }
-                finally
+                catch (Exception ex)
                 {
-                    Connections.CloseConnection(connectionID);
+                    Log.Error(ex.Message, ex);
                 }
 
                 timerAction.DelayAndExecute(interval);
@@ -1481,6 +1482,10 @@ namespace PQView4DE
                 Log.Info($"[Site {siteID}] Loading events for site [{siteName}]...");
 
                 Meter meter = GetOrUploadMeter(siteInfo);
+
+                if ((object)meter == null)
+                    continue;
+
                 List<DB.EventInfo> eventList = GetEventList(siteID);
 
                 foreach (DB.EventInfo eventInfo in eventList)
@@ -1669,22 +1674,22 @@ namespace PQView4DE
             {
                 int connectionID;
 
-                connectionID = Connections.Connect(0, "PQView3Connection", "Data Source=pqsql.example; Initial Catalog=pqview3; User Id=pqview; Password=<db-password>");
-
                 try
                 {
+                    connectionID = Connections.Connect(0, "PQView3Connection", $"Data Source=pqsql.example; Initial Catalog=pqview3; User Id=pqview; Password={PQViewPassword}");
+
                     try
                     {
                         LoadTrends();
                     }
-                    catch (Exception ex)
+                    finally
                     {
-                        Log.Error(ex.Message, ex);
+                        Connections.CloseConnection(connectionID);
                     }
                 }
-                finally
+                catch (Exception ex)
                 {
-                    Connections.CloseConnection(connectionID);
+                    Log.Error(ex.Message, ex);
                 }
 
                 timerAction.DelayAndExecute(interval);
