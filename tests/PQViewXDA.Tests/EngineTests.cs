@@ -101,6 +101,31 @@ namespace PQViewXDA.Tests
             }
         }
 
+        [Theory]
+        [InlineData("001")]
+        [InlineData("002")]
+        public void TimersStartingTogetherCreateANewSitesMeterOnce(string program)
+        {
+            using (StandIns standIns = new StandIns())
+            {
+                standIns.WriteDatabase(StandIns.Site(7379), StandIns.Site(5304));
+                Engine engine = new Engine(program);
+
+                try
+                {
+                    engine.Call("StartEventTimer");
+                    engine.Call("StartTrendingTimer");
+
+                    Assert.True(SpinWait.SpinUntil(() => standIns.Messages().Count(message => message.StartsWith("Loaded ")) == 2, 60000));
+                    Assert.Equal(new[] { "PQView4 5304", "PQView4 7379" }, standIns.Records("Meter").Select(meter => (string)meter["AssetKey"]).OrderBy(key => key));
+                }
+                finally
+                {
+                    engine.Disconnect();
+                }
+            }
+        }
+
         [Fact]
         public void DumpPQDIFWritesTheLocalCopyOfEachFile()
         {

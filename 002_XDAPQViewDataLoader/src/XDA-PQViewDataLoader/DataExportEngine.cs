@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml.Linq;
 using GSF.Threading;
@@ -905,6 +906,8 @@ namespace XDAPQVDL
             return WebAPIHub.GetRecordsWhere(xdaInfo.Address, "DataFile", $"FilePathHash = {hash}", xdaInfo.User).Cast<DataFile>().Any(file => file.FilePath == filePath);
         }
 
+        // The event and trend timers may look up a new site's meter at the same time: only one creates it
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private Meter GetOrUploadMeter(PQViewConnections connections, XDAInfo xdaInfo, SiteInfo siteInfo)
         {
             int siteID = siteInfo.SiteID;

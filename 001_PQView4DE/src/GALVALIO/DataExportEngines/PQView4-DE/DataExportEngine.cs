@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using GSF.IO.Checksums;
 using GSF.PQDIF.Logical;
@@ -1958,6 +1959,8 @@ namespace PQView4DE
                 .Any(file => file.FilePath == filePath);
         }
 
+        // The event and trend timers may look up a new site's meter at the same time: only one creates it
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private Meter GetOrUploadMeter(SiteInfo siteInfo)
         {
             int siteID = siteInfo.SiteID;
