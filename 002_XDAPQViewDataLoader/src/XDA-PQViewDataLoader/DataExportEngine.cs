@@ -392,14 +392,13 @@ namespace XDAPQVDL
 
             timerAction = () =>
             {
-                // The default delay, until the configuration is loaded
-                int delay = (int)(GetPQViewInfo(new XDocument()).EventPollingMinutes * 60.0D * 1000.0D);
+                // The defaults, until the configuration is loaded
+                PQViewInfo pqViewInfo = GetPQViewInfo(new XDocument());
 
                 try
                 {
                     XDocument configuration = GetConfiguration();
-                    PQViewInfo pqViewInfo = GetPQViewInfo(configuration);
-                    delay = (int)(pqViewInfo.EventPollingMinutes * 60.0D * 1000.0D);
+                    pqViewInfo = GetPQViewInfo(configuration);
 
                     Log.Debug($"Event timer connection ID: {EventConnections.Connect(0, "PQView3Connection", pqViewInfo.ConnectionString)}");
 
@@ -417,6 +416,7 @@ namespace XDAPQVDL
                     Log.Error(e.Message, e);
                 }
 
+                int delay = (int)(pqViewInfo.EventPollingMinutes * 60.0D * 1000.0D);
                 ActionExtensions.DelayAndExecute(timerAction, delay);
             };
 
@@ -626,14 +626,13 @@ namespace XDAPQVDL
 
             timerAction = () =>
             {
-                // The default delay, until the configuration is loaded
-                int delay = (int)(GetPQViewInfo(new XDocument()).TrendPollingHours * 60.0D * 60.0D * 1000.0D);
+                // The defaults, until the configuration is loaded
+                PQViewInfo pqViewInfo = GetPQViewInfo(new XDocument());
 
                 try
                 {
                     XDocument configuration = GetConfiguration();
-                    PQViewInfo pqViewInfo = GetPQViewInfo(configuration);
-                    delay = (int)(pqViewInfo.TrendPollingHours * 60.0D * 60.0D * 1000.0D);
+                    pqViewInfo = GetPQViewInfo(configuration);
 
                     Log.Debug($"Trend timer connection ID: {TrendConnections.Connect(0, "PQView3Connection", pqViewInfo.ConnectionString)}");
 
@@ -651,6 +650,7 @@ namespace XDAPQVDL
                     Log.Error(e.Message, e);
                 }
 
+                int delay = (int)(pqViewInfo.TrendPollingHours * 60.0D * 60.0D * 1000.0D);
                 ActionExtensions.DelayAndExecute(timerAction, delay);
             };
 
