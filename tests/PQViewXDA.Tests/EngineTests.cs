@@ -43,8 +43,8 @@ namespace PQViewXDA.Tests
         }
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void EventsOfTheLastTwoDaysBecomeOnePQDIFFileEach(string program)
         {
             using (StandIns standIns = new StandIns())
@@ -74,13 +74,13 @@ namespace PQViewXDA.Tests
 
                 Assert.Single(standIns.Records("DataFile"));
                 Assert.Single(standIns.Records("ProcessFileGroup"));
-                Assert.Equal(program == "001", Directory.Exists("PQDIF"));
+                Assert.Equal(program == "PQView4DE", Directory.Exists("PQDIF"));
             }
         }
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void ATimerTickThatCannotConnectIsLoggedAndTheTimersGoOn(string program)
         {
             using (StandIns standIns = new StandIns())
@@ -102,8 +102,8 @@ namespace PQViewXDA.Tests
         }
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void TimersStartingTogetherCreateANewSitesMeterOnce(string program)
         {
             using (StandIns standIns = new StandIns())
@@ -134,7 +134,7 @@ namespace PQViewXDA.Tests
                 DateTime when = DateTime.UtcNow.AddHours(-1);
                 standIns.WriteDatabase(StandIns.Site(5304, new[] { StandIns.Event(11, when) }));
                 standIns.EditConfiguration(configuration => configuration.Descendants("DumpPQDIF").Single().Value = "true");
-                new Engine("002").Run("LoadEvents");
+                new Engine("XDAPQVDL").Run("LoadEvents");
 
                 string localPath = Path.Combine("PQDIF", "PQView4 5304", $"{when:yyyyMMddTHHmmssfff}-11.pqd");
                 Assert.Equal(standIns.Blob(Assert.Single(standIns.Records("DataFile"))), File.ReadAllBytes(localPath));
@@ -142,8 +142,8 @@ namespace PQViewXDA.Tests
         }
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void TrendsOfTodayAndYesterdayBecomeOnePQDIFFileADay(string program)
         {
             using (StandIns standIns = new StandIns())
@@ -192,8 +192,8 @@ namespace PQViewXDA.Tests
         }
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void NewSitesGetTheirMeterRecordsAndKnownMetersAreReused(string program)
         {
             using (StandIns standIns = new StandIns())
@@ -239,7 +239,7 @@ namespace PQViewXDA.Tests
                 "<Configuration><PQViewInfo><TrendPollingHours>often</TrendPollingHours></PQViewInfo>" +
                 "<SiteInfo><SiteID>north</SiteID></SiteInfo><SiteInfo><SiteID>42</SiteID><StationKey>S1</StationKey></SiteInfo></Configuration>");
 
-            Engine engine = new Engine("002");
+            Engine engine = new Engine("XDAPQVDL");
             object pqViewInfo = engine.Call("GetPQViewInfo", configuration);
             object site = Assert.Single((IEnumerable<object>)engine.Call("GetSiteList", configuration));
 
@@ -255,7 +255,7 @@ namespace PQViewXDA.Tests
             using (StandIns standIns = new StandIns())
             {
                 standIns.WriteDatabase(StandIns.Site(5304));
-                new Engine("002");
+                new Engine("XDAPQVDL");
                 PQViewConnections connections = new PQViewConnections();
                 connections.Connect(0, "PQView3Connection", "Initial Catalog=pqview3");
                 connections.GetSiteName(0, 5304, true);
@@ -271,8 +271,8 @@ namespace PQViewXDA.Tests
         #region [ Rules ]
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void ChannelKeysGiveThePhaseQuantityCharacteristicAndUnits(string program)
         {
             (int Key, Phase Phase, QuantityMeasured Quantity, Guid Characteristic, QuantityUnits Units)[] channels =
@@ -303,8 +303,8 @@ namespace PQViewXDA.Tests
         }
 
         [Theory]
-        [InlineData("001")]
-        [InlineData("002")]
+        [InlineData("PQView4DE")]
+        [InlineData("XDAPQVDL")]
         public void ASiteMissingFromPQViewGetsNoMeterAndNoUpload(string program)
         {
             using (StandIns standIns = new StandIns())

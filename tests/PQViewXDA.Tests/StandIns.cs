@@ -19,7 +19,7 @@ namespace PQViewXDA.Tests
 {
     /// <summary>
     /// What a test runs the engines against: a working directory of its own with the stand-in PQView database
-    /// and 002's shipped settings, the openXDA stand-in on localhost:8989, and the engines' log.
+    /// and XDA-PQViewDataLoader's shipped settings, the openXDA stand-in on localhost:8989, and the engines' log.
     /// </summary>
     public sealed class StandIns : IDisposable
     {
@@ -142,7 +142,7 @@ namespace PQViewXDA.Tests
 
         public Engine(string program)
         {
-            m_engine = program == "001" ? new PQView4DE.DataExportEngine() : (object)new XDAPQVDL.DataExportEngine();
+            m_engine = program == "PQView4DE" ? new PQView4DE.DataExportEngine() : (object)new XDAPQVDL.DataExportEngine();
 
             foreach (string field in ConnectionFields)
                 m_engine.GetType().GetField(field, Private)?.SetValue(m_engine, new PQViewConnections());
