@@ -454,7 +454,7 @@ namespace XDAPQVDL
                     // Compute truncated time
                     DateTime truncatedTime = eventInfo.WhenUTC.AddTicks(localTicksTimeOfDay - utcTicksTimeOfDay);
 
-                    // Contruct the PQDIF file path
+                    // Construct the PQDIF file path
                     int pqViewEventID = eventInfo.EventID;
                     string fileName = $"{truncatedTime:yyyyMMddTHHmmssfff}-{pqViewEventID}.pqd";
                     string filePath = Path.Combine($"{Path.DirectorySeparatorChar}pqview4", "events", assetKey, fileName);
@@ -702,7 +702,7 @@ namespace XDAPQVDL
 
             List<SampleList> steadyStateSamples = null;
             TrendConnections.GetSteadyStateSamples(date, date.AddDays(1.0D), new[] { dataSelector }, ref steadyStateSamples, new Aggregation(), false);
-            string assetKey = $"PQView4 {siteID}";
+            string assetKey = GetAssetKey(siteID);
             string fileName = $"{date:yyyyMMddTHHmmss}.pqd";
             string filePath = Path.Combine($"{Path.DirectorySeparatorChar}pqview4", "trends", assetKey, fileName);
 
@@ -829,14 +829,13 @@ namespace XDAPQVDL
                 .SelectMany(samples => samples.Samples)
                 .Select(sample => sample.T)
                 .Distinct()
-                .Select(time => time)
                 .OrderBy(time => time)
                 .ToList();
 
             return !observationRecord.ChannelInstances
                 .Where(instance => instance.Definition == channelDefinition)
                 .Where(instance => instance.SeriesInstances.Count == samplesGrouping.Count() + 1)
-                .Where(instance => ((IList<object>)instance.SeriesInstances[0].OriginalValues).Count == timeValues.Count)
+                .Where(instance => instance.SeriesInstances[0].OriginalValues.Count == timeValues.Count)
                 .Any();
         }
 
@@ -852,7 +851,6 @@ namespace XDAPQVDL
                 .SelectMany(samples => samples.Samples)
                 .Select(sample => sample.T)
                 .Distinct()
-                .Select(time => time)
                 .OrderBy(time => time)
                 .ToList();
 

@@ -14,7 +14,6 @@ using log4net;
 using Newtonsoft.Json.Linq;
 using openXDA.Model;
 
-using DateTime = System.DateTime;
 using DB = PQView.Core.Data;
 using License = PQView.Core.License;
 using PQViewLicense = PQView.Core.PQViewLicense;
@@ -1746,7 +1745,7 @@ namespace PQView4DE
             DB.Aggregation aggregation = new DB.Aggregation();
             Connections.GetSteadyStateSamples(date, date.AddDays(1), new[] { dataSelector }, ref steadyStateSamples, aggregation);
 
-            string assetKey = $"PQView4 {siteID}";
+            string assetKey = GetAssetKey(siteID);
             string fileName = $"{date:yyyyMMddTHHmmss}.pqd";
             ContainerRecord containerRecord = ContainerRecord.CreateContainerRecord();
             containerRecord.FileName = fileName;
